@@ -264,7 +264,7 @@ namespace HaploviewInputReport
 						pedigreeTable.Add(masterID, vals[0]);
 						fatherTable.Add(masterID, vals[2]);
 						motherTable.Add(masterID, vals[3]);
-						affectedTable.Add(masterID, vals[4]);
+						affectedTable.Add(masterID, vals[5]);
 					}
 				}
 			}
@@ -322,7 +322,7 @@ namespace HaploviewInputReport
 			int dynamicProbandCount = 0;
 			int aNonExistentPedigreeSampleCount = 0;
 			
-			for (int i = 0; i < includedSampleCount; i++)
+			for (int i = 0; i < reportData.NumberOfSamples; i++)
 			{
 				if (reportData.SampleIncluded(i))
 				{
