@@ -15,7 +15,7 @@ namespace Illumina.GenomeStudio
 		
 		private string projectDir;
 		private string filename;
-		private Dictionary<string, List<string[]>> tables = new Dictionary<string, List<string[]>>();
+		private Dictionary<string, Table> tables = new Dictionary<string, Table>();
 		#endregion MemberVariables
 		
 		#region Constructors
@@ -85,47 +85,39 @@ namespace Illumina.GenomeStudio
 		
 		public int NumberOfRows(string table)
 		{
-			return Lines(table).Count - 1;
+			return Get(table).rows.Count;
 		}
 		
 		public int IndependentColumnIndex(string table, string column)
 		{
-			return Array.IndexOf(Lines(table)[0], column);
+			int index;
+			return Get(table).columns.TryGetValue(column, out index) ? index : -1;
 		}
 		
 		public object IndependentColumnValue(string table, int row, int column)
 		{
-			return Lines(table)[row + 1][column];
+			return Get(table).rows[row][column];
 		}
 		
 		public string[] SuperColumnNames(string table)
 		{
-			List<string> names = new List<string>();
-			foreach (string header in Lines(table)[0])
-			{
-				int dot = header.LastIndexOf('.');
-				if (dot != -1 && !names.Contains(header.Substring(0, dot)))
-				{
-					names.Add(header.Substring(0, dot));
-				}
-			}
-			return names.ToArray();
+			return Get(table).superColumns.ToArray();
 		}
 		
 		public int SuperColumnIndex(string table, string superColumn)
 		{
-			return Array.IndexOf(SuperColumnNames(table), superColumn);
+			return Get(table).superColumns.IndexOf(superColumn);
 		}
 		
 		public int SubColIndex(string table, string subColumn)
 		{
-			return SubColumnNames(table).IndexOf(subColumn);
+			return Get(table).subColumns.IndexOf(subColumn);
 		}
 		
 		public object SubColumnValue(string table, int row, int superColumn, int subColumn)
 		{
-			string header = SuperColumnNames(table)[superColumn] + "." + SubColumnNames(table)[subColumn];
-			return IndependentColumnValue(table, row, IndependentColumnIndex(table, header));
+			Table t = Get(table);
+			return t.rows[row][t.columns[t.superColumns[superColumn] + "." + t.subColumns[subColumn]]];
 		}
 		#endregion IGenomeStudioTable
 		
@@ -139,42 +131,62 @@ namespace Illumina.GenomeStudio
 		
 		#region Helpers
 		
-		private List<string[]> Lines(string table)
+		private Table Get(string table)
 		{
 			if (!tables.ContainsKey(table))
 			{
-				List<string[]> lines = new List<string[]>();
-				foreach (string line in File.ReadAllLines(Path.Combine(projectDir, table + ".txt")))
-				{
-					lines.Add(line.Split('\t'));
-				}
-				tables.Add(table, lines);
+				tables.Add(table, new Table(Path.Combine(projectDir, table + ".txt")));
 			}
 			return tables[table];
-		}
-		
-		//the sub columns of the first super column, which every super column repeats
-		private List<string> SubColumnNames(string table)
-		{
-			string prefix = SuperColumnNames(table)[0] + ".";
-			List<string> names = new List<string>();
-			foreach (string header in Lines(table)[0])
-			{
-				if (header.StartsWith(prefix) && header.LastIndexOf('.') == prefix.Length - 1)
-				{
-					names.Add(header.Substring(prefix.Length));
-				}
-			}
-			return names;
 		}
 		
 		//a row is excluded when the table's optional Excluded column reads True
 		private bool Included(string table, int row)
 		{
 			int index = IndependentColumnIndex(table, "Excluded");
-			return index == -1 || Lines(table)[row + 1][index] != "True";
+			return index == -1 || Get(table).rows[row][index] != "True";
 		}
 		#endregion Helpers
+		
+		#region TableClass
+		
+		//a table's rows, with its columns looked up once when it is read
+		private class Table
+		{
+			public List<string[]> rows = new List<string[]>();
+			public Dictionary<string, int> columns = new Dictionary<string, int>();
+			public List<string> superColumns = new List<string>();
+			//the sub columns of the first super column, which every super column repeats
+			public List<string> subColumns = new List<string>();
+			
+			public Table(string path)
+			{
+				string[] lines = File.ReadAllLines(path);
+				string[] headers = lines[0].Split('\t');
+				for (int i = 0; i < headers.Length; i++)
+				{
+					columns[headers[i]] = i;
+					int dot = headers[i].LastIndexOf('.');
+					if (dot != -1)
+					{
+						string superColumn = headers[i].Substring(0, dot);
+						if (!superColumns.Contains(superColumn))
+						{
+							superColumns.Add(superColumn);
+						}
+						if (superColumns.Count == 1)
+						{
+							subColumns.Add(headers[i].Substring(dot + 1));
+						}
+					}
+				}
+				for (int i = 1; i < lines.Length; i++)
+				{
+					rows.Add(lines[i].Split('\t'));
+				}
+			}
+		}
+		#endregion TableClass
 	}
 	#endregion ProjectClass
 }
