@@ -62,7 +62,13 @@ namespace HaploviewInputReport.Tests
 			//by probe name, space-delimited, each sample its own family
 			HaploviewInputReport report = NewReport(recorder);
 			Options(report).ProbeName = "rs1";
+			TextWriter stdout = Console.Out;
+			StringWriter progress = new StringWriter();
+			Console.SetOut(progress);
 			string haploviewDir = Path.Combine(Run(report), "Haploview");
+			Console.SetOut(stdout);
+			//S2 is excluded, so the third sample is the second of four
+			Assert.Contains("Analyzing sample: 2 of 4" + Environment.NewLine + "25%", progress.ToString());
 			string ped = Path.Combine(haploviewDir, "ExampleProject.ped");
 			string info = Path.Combine(haploviewDir, "ExampleProject.info");
 			Assert.Equal(new string[] {"1 S1 0 0 1 0 A A T C", "2 S3 0 0 2 0 A G C C", "3 S4 0 0 0 0 G G T T", "4 S5 0 0 1 0 0 0 T C"}, File.ReadAllLines(ped));

@@ -364,8 +364,8 @@ namespace HaploviewInputReport
 					
 					if (!File.Exists(pedigreeFile))
     				{
-    					reportData.UpdateProgressMessage("Analyzing sample: " + (i + 1) + " of " + includedSampleCount);
-    					reportData.UpdateProgressPercent(i * 100/includedSampleCount); 
+    					reportData.UpdateProgressMessage("Analyzing sample: " + (aNonExistentPedigreeSampleCount + 1) + " of " + includedSampleCount);
+    					reportData.UpdateProgressPercent(aNonExistentPedigreeSampleCount * 100/includedSampleCount); 
     				}
     				else
     				{
