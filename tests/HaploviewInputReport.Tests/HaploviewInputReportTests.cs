@@ -84,11 +84,13 @@ namespace HaploviewInputReport.Tests
 			report.GenerateDatFile();
 			Assert.Equal(new string[] {"M\trs1", "M\trs2", "M\trs4", "M\trs5"}, File.ReadAllLines(Path.Combine(haploviewDir, "ExampleProject.dat")));
 			
-			//by chromosome and position, tab-delimited, with the pedigree file, which leaves S5 out
+			//by chromosome and position, tab-delimited, with the pedigree file, which leaves S5 out, here ending in a blank line
+			string example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExampleProject");
+			File.WriteAllText(Path.Combine(example, "pedigree with a blank line.txt"), File.ReadAllText(Path.Combine(example, "pedigree.txt")) + "\n");
 			report = NewReport(recorder);
 			Options(report).Chromosome = "7";
 			Options(report).ChrPosition = "1000000";
-			Options(report).PedigreeFile = "pedigree.txt";
+			Options(report).PedigreeFile = "pedigree with a blank line.txt";
 			Options(report).UseTabDelimited = true;
 			ped = Path.Combine(Run(report), "Haploview", "ExampleProject.ped");
 			Assert.Equal(new string[] {"FAM1\tS1\t0\t0\t1\t2\tA\tA\tT\tC", "FAM1\tS3\t0\t0\t2\t1\tA\tG\tC\tC", "FAM1\tS4\tS1\tS3\t0\t2\tG\tG\tT\tT"}, File.ReadAllLines(ped));

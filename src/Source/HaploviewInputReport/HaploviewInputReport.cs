@@ -237,6 +237,10 @@ namespace HaploviewInputReport
 					string currentLine = lines[i].Trim();
 					//PedigreeName SampleID FatherID MotherID Gender Affection
 					string[] vals = currentLine.Split(new char[]{'\t'});
+					if (vals.Length < 6)
+					{
+						continue;
+					}
 					
 					//handle whitespace in sample names...
 					string sampID = vals[1];
