@@ -324,7 +324,7 @@ namespace HaploviewInputReport
 			
 			int chrColIndex = tableInfo.IndependentColumnIndex(fullDataTable, "Chr");
 			int dynamicProbandCount = 0;
-			int aNonExistentPedigreeSampleCount = 0;
+			int analyzedSampleCount = 0;
 			
 			for (int i = 0; i < reportData.NumberOfSamples; i++)
 			{
@@ -368,13 +368,13 @@ namespace HaploviewInputReport
 					
 					if (!File.Exists(pedigreeFile))
     				{
-    					reportData.UpdateProgressMessage("Analyzing sample: " + (aNonExistentPedigreeSampleCount + 1) + " of " + includedSampleCount);
-    					reportData.UpdateProgressPercent(aNonExistentPedigreeSampleCount * 100/includedSampleCount); 
+    					reportData.UpdateProgressMessage("Analyzing sample: " + (analyzedSampleCount + 1) + " of " + includedSampleCount);
+    					reportData.UpdateProgressPercent(analyzedSampleCount * 100/includedSampleCount); 
     				}
     				else
     				{
-    					reportData.UpdateProgressMessage("Analyzing sample: " + (aNonExistentPedigreeSampleCount + 1) + " of " + pedigreeTable.Count);
-    					reportData.UpdateProgressPercent(aNonExistentPedigreeSampleCount * 100/pedigreeTable.Count); 
+    					reportData.UpdateProgressMessage("Analyzing sample: " + (analyzedSampleCount + 1) + " of " + pedigreeTable.Count);
+    					reportData.UpdateProgressPercent(analyzedSampleCount * 100/pedigreeTable.Count); 
     					
     				}
 					
@@ -434,7 +434,7 @@ namespace HaploviewInputReport
 						rEntry.affection = "0";
 					}
 					
-					aNonExistentPedigreeSampleCount++;
+					analyzedSampleCount++;
 					
 					for (int row = 0; row < numRows; row++)
 					{
