@@ -1016,16 +1016,16 @@ namespace HaploviewInputReport
 		{
 			ProbeInfo p = (ProbeInfo)objItem;
 			
-			int chrEnumThis = getNumericChromosome(p.chr);
-			int chrEnumOther = getNumericChromosome(this.chr);
+			int chrEnumOther = getNumericChromosome(p.chr);
+			int chrEnumThis = getNumericChromosome(this.chr);
 			
-			if (chrEnumOther.Equals(chrEnumThis))
+			if (chrEnumThis.Equals(chrEnumOther))
 			{
 				return this.position.CompareTo(p.position);
 			}
 			else
 			{
-				return chrEnumOther.CompareTo(chrEnumThis);
+				return chrEnumThis.CompareTo(chrEnumOther);
 			}
 		}
 		
