@@ -795,17 +795,17 @@ namespace HaploviewInputReport
         {
             string currentArg = "";
 
-			string fName = GetReportFilePath("ped");
-			string fName1 = GetReportFilePath("info");
+			string pedFilePath = GetReportFilePath("ped");
+			string infoFilePath = GetReportFilePath("info");
 			
 			//argument substitution...
 			if (currentArgIn == "[pedfile]")
 			{
-				currentArg = fName;
+				currentArg = pedFilePath;
 			}
 			else if (currentArgIn == "[infofile]")
 			{
-				currentArg = fName1;
+				currentArg = infoFilePath;
 			}
 			else{
                 currentArg = currentArgIn;
