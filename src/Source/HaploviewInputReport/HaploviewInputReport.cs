@@ -308,7 +308,7 @@ namespace HaploviewInputReport
 			string abCol = columnNames[0];
 			
 			//get the SubColumn (superColumn) index of AB column
-			int colSumIndex = tableInfo.SuperColumnIndex(fullDataTable, abCol);
+			int abColIndex = tableInfo.SuperColumnIndex(fullDataTable, abCol);
 			int includedSampleCount = CalcIncludedSamples();
 			
 			int numRows = reportData.GetTableInformation().NumberOfRows(fullDataTable);
@@ -453,7 +453,7 @@ namespace HaploviewInputReport
 									}
 									
                 					GenotypeCall call = new GenotypeCall();
-									string gtype = tableInfo.SubColumnValue(fullDataTable, row, i + colSumIndex, GTypeColIndex).ToString();
+									string gtype = tableInfo.SubColumnValue(fullDataTable, row, i + abColIndex, GTypeColIndex).ToString();
 									
 									string snp = tableInfo.IndependentColumnValue(snpTable, row, snpColIndex).ToString();
 									string ilmnStrand = tableInfo.IndependentColumnValue(snpTable, row, strandColIndex).ToString();
