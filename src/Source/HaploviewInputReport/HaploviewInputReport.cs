@@ -261,14 +261,12 @@ namespace HaploviewInputReport
 					else
 					{			
 						probandTable.Add(sampID, fid);
-
-						string masterID = sampID;
 						
 						//add family metadata to table
-						pedigreeTable.Add(masterID, vals[0]);
-						fatherTable.Add(masterID, vals[2]);
-						motherTable.Add(masterID, vals[3]);
-						affectedTable.Add(masterID, vals[5]);
+						pedigreeTable.Add(sampID, vals[0]);
+						fatherTable.Add(sampID, vals[2]);
+						motherTable.Add(sampID, vals[3]);
+						affectedTable.Add(sampID, vals[5]);
 					}
 				}
 			}
@@ -459,12 +457,7 @@ namespace HaploviewInputReport
 									string ilmnStrand = tableInfo.IndependentColumnValue(snpTable, row, strandColIndex).ToString();
 									
 					                
-                    				string allele1 = string.Empty;
-                    				string allele2 = string.Empty;
-									GetGenotype(gtype, snp, ilmnStrand, out allele1, out allele2);
-									
-									call.allele1 = allele1;
-									call.allele2 = allele2;
+									GetGenotype(gtype, snp, ilmnStrand, out call.allele1, out call.allele2);
 									
 									//fix NoCalls
 									if (gtype == "NC")
@@ -575,11 +568,9 @@ namespace HaploviewInputReport
 		    topB = string.Empty;
 		    
 		    // 1. Parse the genotype call: AA,BB,AB
-		    char traitChar1 = gtype[0];
-		    string traitA = traitChar1.ToString();
+		    string traitA = gtype[0].ToString();
 		    
-		    char traitChar2 = gtype[1];
-		    string traitB = traitChar2.ToString();
+		    string traitB = gtype[1].ToString();
 		    
 		    // 2. Use the SNP as a look up dictionary
 		    
@@ -614,16 +605,13 @@ namespace HaploviewInputReport
 			string allele2 = traitB == "A" ? topAllele : bottomAllele;
 			
 			//finally, flip it if necessary for high level strand orientation often required for Haploview analyses
-			string TOP = allele1;
-			string BOT = allele2;
-			
-			topA = TOP;
-			topB = BOT;
+			topA = allele1;
+			topB = allele2;
 			
 			if (ilmnStrand.ToUpper().StartsWith("B"))
 			{
-			    topA = complement(TOP);
-			    topB = complement(BOT);
+			    topA = complement(allele1);
+			    topB = complement(allele2);
 			}
 		    }
 		}
