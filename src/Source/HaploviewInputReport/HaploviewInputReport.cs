@@ -317,7 +317,7 @@ namespace HaploviewInputReport
 			int strandColIndex = tableInfo.IndependentColumnIndex(snpTable, "ILMN Strand");
 			snpNames = new List<string>();
 			
-			bool needToCreateName = false;
+			bool nameLineCreated = false;
 			bool needToAppend     = false;
 			
 			int chrColIndex = tableInfo.IndependentColumnIndex(fullDataTable, "Chr");
@@ -445,7 +445,7 @@ namespace HaploviewInputReport
 							{
 								if (reportData.SNPIncluded(row))
 								{
-									if (!needToCreateName && !removeHeaderFromPedFile)
+									if (!nameLineCreated && !removeHeaderFromPedFile)
 									{
 										snpNames.Add(tableInfo.IndependentColumnValue(fullDataTable, row, nameColIndex).ToString());
 									}
@@ -474,7 +474,7 @@ namespace HaploviewInputReport
 					
 					rEntry.genotypeCalls = calls;
 
-					if (!needToCreateName && !removeHeaderFromPedFile)
+					if (!nameLineCreated && !removeHeaderFromPedFile)
 					{
 						using (TextWriter tw = new StreamWriter(finalReportPath, false))
 						{
@@ -482,7 +482,7 @@ namespace HaploviewInputReport
 							tw.WriteLine(nameLine);
 						}
 						
-						needToCreateName = true;
+						nameLineCreated = true;
 						needToAppend = true;
 					}
 					
