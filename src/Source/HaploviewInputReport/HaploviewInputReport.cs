@@ -896,7 +896,7 @@ namespace HaploviewInputReport
 		{
 			float geneticDistance = 0;
 			
-			int count = probeInfo.Count - 1;
+			int lastIndex = probeInfo.Count - 1;
 			ProbeInfo probe1 = new ProbeInfo();
 			ProbeInfo probe2 = new ProbeInfo();
 			
@@ -911,11 +911,11 @@ namespace HaploviewInputReport
 					probe2 = probeInfo[i];
 				}
 			}
-			else if (rawPosition > probeInfo[count].position)
+			else if (rawPosition > probeInfo[lastIndex].position)
 			{
-				probe1 = probeInfo[count - 1];
-				probe2 = probeInfo[count];
-				int i = count - 1;
+				probe1 = probeInfo[lastIndex - 1];
+				probe2 = probeInfo[lastIndex];
+				int i = lastIndex - 1;
 				while ((probe1.cM + 0.5) >= probe2.cM)
 				{
 					i--;
@@ -925,7 +925,7 @@ namespace HaploviewInputReport
 			else
 			{
 				bool found = false;
-				for (int i = 0; i < count - 1 && !found; i++)
+				for (int i = 0; i < lastIndex - 1 && !found; i++)
 				{
 					if (rawPosition >= probeInfo[i].position && rawPosition <= (probeInfo[i+1].position))
 					{
