@@ -823,13 +823,13 @@ namespace HaploviewInputReport
 					}
 					
 					//get a new entry for this line
-					StringBuilder infoLineEntry = new StringBuilder();
+					StringBuilder datLineEntry = new StringBuilder();
 
-					infoLineEntry.Append("M");
-					infoLineEntry.Append("\t");
-					infoLineEntry.Append(tableInfo.IndependentColumnValue(fullDataTable, row, nameIndex).ToString());
+					datLineEntry.Append("M");
+					datLineEntry.Append("\t");
+					datLineEntry.Append(tableInfo.IndependentColumnValue(fullDataTable, row, nameIndex).ToString());
 					
-					tw.WriteLine(infoLineEntry.ToString());
+					tw.WriteLine(datLineEntry.ToString());
 				}
 				
 				if (traitProbeNames != null)
@@ -838,13 +838,13 @@ namespace HaploviewInputReport
 					for (int trait = 0; trait < numTraits; trait++)
 					{
 						//get a new entry for this line
-						StringBuilder infoLineEntry = new StringBuilder();
+						StringBuilder datLineEntry = new StringBuilder();
 						
-						infoLineEntry.Append("T");
-						infoLineEntry.Append("\t");
-						infoLineEntry.Append(traitProbeNames[trait]);
+						datLineEntry.Append("T");
+						datLineEntry.Append("\t");
+						datLineEntry.Append(traitProbeNames[trait]);
 							
-						tw.WriteLine(infoLineEntry.ToString());
+						tw.WriteLine(datLineEntry.ToString());
 					}
 				}
 			}
