@@ -252,15 +252,13 @@ namespace HaploviewInputReport
 					}
 						
 					//cache the proband id
-					string fid = i.ToString();
-						
 					if (probandTable.ContainsKey(sampID))
 					{
 						MessageBox.Show("Skipping Duplicate Sample ID: " + sampID);
 					}
 					else
 					{			
-						probandTable.Add(sampID, fid);
+						probandTable.Add(sampID, i.ToString());
 						
 						//add family metadata to table
 						pedigreeTable.Add(sampID, vals[0]);
@@ -406,22 +404,19 @@ namespace HaploviewInputReport
 						rEntry.motherID = "0";
 					}
 					
-					string val = String.Empty;
 					string gender = sampleInfo.GetSampleData(i, "Gender").ToString();
 					if (gender == "Male")
 					{
-    					val = "1";
+    					rEntry.gender = "1";
 					}
 					else if (gender == "Female")
 					{
-    					val = "2";
+    					rEntry.gender = "2";
 					}
 					else 
 					{
-    					val = "0";
+    					rEntry.gender = "0";
 					}
-					
-					rEntry.gender = val;
 					
 					if (affectedTable.ContainsKey(rEntry.sampleID))
 					{
@@ -693,11 +688,7 @@ namespace HaploviewInputReport
 						{
 							infoLineEntry.Append(tableInfo.IndependentColumnValue(fullDataTable, row, snpNameIndex).ToString());
 							infoLineEntry.Append("\t");
-							
-
-							string rawPos = tableInfo.IndependentColumnValue(fullDataTable, row, posIndex).ToString();
-							
-							infoLineEntry.Append(rawPos);
+							infoLineEntry.Append(tableInfo.IndependentColumnValue(fullDataTable, row, posIndex).ToString());
 
 							tw.WriteLine(infoLineEntry.ToString());
 						}
