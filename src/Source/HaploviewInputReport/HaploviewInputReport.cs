@@ -773,18 +773,15 @@ namespace HaploviewInputReport
 		private string SubstituteArgValues(String currentArgIn)
         {
             string currentArg = "";
-
-			string pedFilePath = GetReportFilePath("ped");
-			string infoFilePath = GetReportFilePath("info");
 			
 			//argument substitution...
 			if (currentArgIn == "[pedfile]")
 			{
-				currentArg = pedFilePath;
+				currentArg = GetReportFilePath("ped");
 			}
 			else if (currentArgIn == "[infofile]")
 			{
-				currentArg = infoFilePath;
+				currentArg = GetReportFilePath("info");
 			}
 			else{
                 currentArg = currentArgIn;
