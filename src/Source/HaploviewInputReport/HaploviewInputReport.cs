@@ -733,11 +733,9 @@ namespace HaploviewInputReport
 
                 string[] arrayArgs = properties.CommandLineParams.Split(new char[] { ',' });
 
-                string arg = "";
                 for (int i = 0; i < arrayArgs.Length; i++)
                 {
-                    arg = SubstituteArgValues(arrayArgs[i]);
-                    allRawArgs += "\"" + arg + "\"";
+                    allRawArgs += "\"" + SubstituteArgValues(arrayArgs[i]) + "\"";
                     
                     if (i < arrayArgs.Length - 1)
                     {
